@@ -40,7 +40,6 @@ public class ClrPerf
 
         int j, p, q;
 
-        SqlConnection conn;
         SqlCommand cmd;
         SqlDataReader reader;
         SqlPipe pipe = SqlContext.Pipe;
@@ -59,7 +58,8 @@ public class ClrPerf
         //					Retrieving Cij from t_SalesForecast and t_Products DB tables
 
 
-        conn = new SqlConnection("context connection = true");
+        // Disposing the connection at the end of the method, also on an error, closes its readers.
+        using SqlConnection conn = new SqlConnection("context connection = true");
         conn.Open();
         cmd = conn.CreateCommand();
         cmd.CommandText = "SELECT * from t_Products ORDER BY PID";
@@ -78,8 +78,8 @@ public class ClrPerf
         cmd.CommandText = "select * from t_SalesForecast ORDER BY PID, WeekDate";
         reader = cmd.ExecuteReader();
         // Primes the first forecast row. The loop below reads a row before it checks for the next
-        // one.
-        reader.Read();
+        // one; an empty table sends no result set.
+        more = reader.Read();
 
         md[0] = new SqlMetaData("Product", SqlDbType.NVarChar, MAXNAME);
         md[1] = new SqlMetaData("Period", SqlDbType.DateTime);

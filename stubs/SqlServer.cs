@@ -8,7 +8,7 @@ using Microsoft.SqlServer.Server;
 
 namespace System.Data.SqlClient
 {
-    public class SqlConnection
+    public class SqlConnection : IDisposable
     {
         private readonly SqliteConnection connection;
 
@@ -26,6 +26,12 @@ namespace System.Data.SqlClient
         public SqlCommand CreateCommand()
         {
             return new SqlCommand(connection.CreateCommand());
+        }
+
+        // Closing the SQLite connection also disposes its commands and their open readers.
+        public void Dispose()
+        {
+            connection.Dispose();
         }
     }
 

@@ -63,4 +63,11 @@ public class ClrPerfTests
     {
         Assert.Equal(Header + rows + "\n", Run(1, numWeeks));
     }
+
+    // An empty forecast table sends no result set.
+    [Fact]
+    public void SendsNothingWhenTheForecastIsEmpty()
+    {
+        Assert.Equal("", Run(0, 4));
+    }
 }
