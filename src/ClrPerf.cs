@@ -34,7 +34,7 @@ public class ClrPerf
         int curProduct = 0;
         int i;
 
-        int[] targetProduct_PIDs = new int[MAXPRODUCTS] ;
+        int[] targetProduct_holdingCosts = new int[MAXPRODUCTS] ;
         SqlChars[] targetProduct_names = new SqlChars[MAXPRODUCTS] ;
         bool more = true;
 
@@ -68,7 +68,7 @@ public class ClrPerf
         while (reader.Read() && curProduct < MAXPRODUCTS)
         { 
             targetProduct_names[curProduct] = reader.GetSqlChars(1);
-            targetProduct_PIDs[curProduct] = reader.GetInt32(2);    // PID
+            targetProduct_holdingCosts[curProduct] = reader.GetInt32(2);    // HoldingCost
             curProduct ++;
         }
         reader.Close();
@@ -109,7 +109,7 @@ public class ClrPerf
             // exceed MAXWEEKS.
             for(j = i; j < i + numWeeks ; j ++)
                 for(p = j + 1; p <= i + numWeeks + 1; p ++)
-                    Cij[j][p] = GetCij(quantities, j, p, K, targetProduct_PIDs[curProduct]);
+                    Cij[j][p] = GetCij(quantities, j, p, K, targetProduct_holdingCosts[curProduct]);
             // Runs downward because each Fk[k] depends on the Fk of later nodes.
             for (k = i + numWeeks + 1; k >= i; k--)
                 Rk[k] = GetFk_SO(k, i + numWeeks, Cij, Fk) ;
@@ -134,7 +134,7 @@ public class ClrPerf
             // in this loop, the o[] array is filled and also the record conjunctively created
             pipe.SendResultsEnd();  //so important
             // Names are matched to forecast groups by position, since both queries sort by PID.
-            curProduct ++;    // points each position of targetProduct_PIDs
+            curProduct ++;    // points each position of targetProduct_holdingCosts
         }
         reader.Close();
         return 0;
