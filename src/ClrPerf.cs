@@ -44,7 +44,6 @@ public class ClrPerf
         SqlDataReader reader;
         SqlPipe pipe = SqlContext.Pipe;
         SqlDataRecord record;
-        object[] o = new object[3];
         // Need this array of metadata for creating the record
         SqlMetaData[] md = new SqlMetaData[3];
 
@@ -125,13 +124,10 @@ public class ClrPerf
                 n = 0;
                 while(j < q)
                     n += quantities[j++];
-                o[1] = weekDates[p];
-                record.SetValue(1, o[1]);
-                o[2] = n;
-                record.SetValue(2, o[2]);
+                record.SetValue(1, weekDates[p]);
+                record.SetValue(2, n);
                 pipe.SendResultsRow(record);
             }
-            // in this loop, the o[] array is filled and also the record conjunctively created
             pipe.SendResultsEnd();  //so important
             // Names are matched to forecast groups by position, since both queries sort by PID.
             curProduct ++;    // points each position of targetProduct_holdingCosts
