@@ -30,7 +30,6 @@ public class ClrPerf
 
         int k, n = 0;
 
-        int weeksPerCase;
         int curProduct = 0;
         int i;
 
@@ -53,7 +52,6 @@ public class ClrPerf
 
         Fk = new int[MAXWEEKS];
 
-        //										*	STEP 1	*
         //					Retrieving Cij from t_SalesForecast and t_Products DB tables
 
 
